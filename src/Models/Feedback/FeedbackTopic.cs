@@ -1,0 +1,9 @@
+namespace DeepL.Models.Feedback
+{
+    public enum FeedbackTopic
+    {
+        Translations,
+        Comparison,
+        DocTranslation,
+    }
+}

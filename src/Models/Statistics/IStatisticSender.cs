@@ -1,0 +1,9 @@
+using System;
+
+namespace DeepL.Models.Statistics
+{
+    public interface IStatisticSender : IDisposable
+    {
+        void SendStatistic(Statistic statistic);
+    }
+}

@@ -1,0 +1,10 @@
+namespace DeepL.Utilities.ABExperimentation
+{
+    public enum ABVariant
+    {
+        A,
+        B,
+    }
+
+    public sealed record Experiment(int Id, ABVariant Variant, int Breakout);
+}

@@ -1,0 +1,4 @@
+namespace DeepL.Utilities.Geometry
+{
+    public sealed record Size(int Width, int Height);
+}
