@@ -31,7 +31,7 @@ namespace DeepL.Rpc.Statistics
         private ILogger Logger { get; }
         private readonly StatisticMapper statisticMapper = new();
 
-        private readonly ConcurrentDictionary<Models.Statistics.Statistic, CancellationTokenSource> sendCancelTokens = new();
+        private readonly ConcurrentDictionary<CancellationTokenSource, CancellationTokenSource> sendCancelTokens = new();
 
         public StatisticSender(
             IDateTimeSource dateTimeSource,
@@ -101,7 +101,7 @@ namespace DeepL.Rpc.Statistics
             // The token is registered before the call starts so that a Dispose running in parallel
             // can cancel this request.
             var cancellationTokenSource = new CancellationTokenSource();
-            sendCancelTokens[statistic] = cancellationTokenSource;
+            sendCancelTokens[cancellationTokenSource] = cancellationTokenSource;
             try
             {
                 await SendStatistic(statisticRpc, cancellationTokenSource.Token);
@@ -121,11 +121,9 @@ namespace DeepL.Rpc.Statistics
             }
             finally
             {
-                // Removes the entry so the dictionary only holds sends still in flight. Because
-                // the key is the statistic itself, sending an equal statistic twice at once makes
-                // the second send replace the first's token. The first send's cleanup then removes
-                // the second's entry, and Dispose can no longer cancel it.
-                sendCancelTokens.TryRemove(statistic, out _);
+                // Removes the entry so the dictionary only holds sends still in flight. Each send is
+                // keyed by its own token, so equal statistics sent at once keep separate entries.
+                sendCancelTokens.TryRemove(cancellationTokenSource, out _);
             }
         }
 
