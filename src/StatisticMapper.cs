@@ -27,7 +27,7 @@ namespace DeepL.Rpc.Statistics
         /// Returns null for statistic types without a dedicated Build overload. Callers must treat
         /// null as "send nothing".
         /// </summary>
-        public override StatisticProto Map(StatisticModels value) => (StatisticProto)new Builder(value).Map();
+        public override StatisticProto Map(StatisticModels value) => new Builder(value).Map();
 
         /// <summary>
         /// Shared by all builders. It is only used to read externally supplied payloads, with
