@@ -268,19 +268,19 @@ namespace DeepL.Rpc.Statistics
             /// Catch-all for unsupported statistic types: no record is produced for them. Adding a
             /// new statistic type needs its own overload here, or it is dropped.
             /// </summary>
-            private void Build(StatisticModels c) => isValidItem = false;
-            private void Build(Models.Statistics.Domain.AppQuitStatistic c) => item.EventId = EventID.AppQuit;
-            private void Build(Models.Statistics.Domain.AppStartedStatistic c) => item.EventId = EventID.AppStart;
+            private void Build(StatisticModels statistic) => isValidItem = false;
+            private void Build(Models.Statistics.Domain.AppQuitStatistic statistic) => item.EventId = EventID.AppQuit;
+            private void Build(Models.Statistics.Domain.AppStartedStatistic statistic) => item.EventId = EventID.AppStart;
             private void Build(Models.Statistics.Domain.ClosedStatistic statistic)
             {
                 item.EventId = EventID.Closed;
                 item.ClosedFastData = new ClosedData { Process = statistic.Process };
             }
-            private void Build(Models.Statistics.Domain.CopyStatistic c) => item.EventId = EventID.Copy;
-            private void Build(Models.Statistics.Domain.InsertStatistic c) => item.EventId = EventID.Insert;
-            private void Build(Models.Statistics.Domain.InstalledStatistic c) => item.EventId = EventID.InstalledFast;
-            private void Build(Models.Statistics.Domain.ReinstalledStatistic c) => item.EventId = EventID.Reinstalled;
-            private void Build(Models.Statistics.Domain.LoggedInStatistic c) => item.EventId = EventID.LoggedInFast;
+            private void Build(Models.Statistics.Domain.CopyStatistic statistic) => item.EventId = EventID.Copy;
+            private void Build(Models.Statistics.Domain.InsertStatistic statistic) => item.EventId = EventID.Insert;
+            private void Build(Models.Statistics.Domain.InstalledStatistic statistic) => item.EventId = EventID.InstalledFast;
+            private void Build(Models.Statistics.Domain.ReinstalledStatistic statistic) => item.EventId = EventID.Reinstalled;
+            private void Build(Models.Statistics.Domain.LoggedInStatistic statistic) => item.EventId = EventID.LoggedInFast;
             private void Build(OpenedStatistic statistic)
             {
                 item.EventId = EventID.OpenedFast;
@@ -298,9 +298,9 @@ namespace DeepL.Rpc.Statistics
 
                 item.OpenedData = data;
             }
-            private void Build(Models.Statistics.Domain.ShortcutDisabledStatistic c) => item.EventId = EventID.ShortcutDisabled;
+            private void Build(Models.Statistics.Domain.ShortcutDisabledStatistic statistic) => item.EventId = EventID.ShortcutDisabled;
 
-            private void Build(Models.Statistics.Domain.UninstalledStatistic c) => item.EventId = EventID.UninstalledFast;
+            private void Build(Models.Statistics.Domain.UninstalledStatistic statistic) => item.EventId = EventID.UninstalledFast;
 
             private void Build(Models.Statistics.Domain.DocumentTranslationStatistic statistic)
             {
@@ -371,7 +371,7 @@ namespace DeepL.Rpc.Statistics
                 };
             }
 
-            private void Build(Models.Statistics.Domain.ViewOpenedStatistic c) => item.EventId = EventID.NavigationViewOpened;
+            private void Build(Models.Statistics.Domain.ViewOpenedStatistic statistic) => item.EventId = EventID.NavigationViewOpened;
 
             private void Build(Models.Statistics.Domain.TabSwitchStatistic statistic)
             {
@@ -579,7 +579,7 @@ namespace DeepL.Rpc.Statistics
                 };
             }
 
-            private void Build(Models.Statistics.Domain.PdfFileDroppedStatistic c) =>
+            private void Build(Models.Statistics.Domain.PdfFileDroppedStatistic statistic) =>
                 item.EventId = EventID.PdfFileDropped;
 
             private void Build(Models.Statistics.Domain.ImageTextDetectionStatistic statistic)
