@@ -166,7 +166,7 @@ namespace DeepL.Rpc.Statistics
                 {
                     InstanceId = statistic.UserId.ToString("d"),
                     ClientInfos = CreateClientInfos(statistic),
-                    UserInfos = AddUserInfos(statistic),
+                    UserInfos = CreateUserInfos(statistic),
                     SessionId = statistic.SessionId.ToString()
                 };
 
@@ -257,7 +257,7 @@ namespace DeepL.Rpc.Statistics
             /// <summary>
             /// Missing user information reports the user as neither pro nor SSO.
             /// </summary>
-            private static UserInfos AddUserInfos(StatisticModels statistic) =>
+            private static UserInfos CreateUserInfos(StatisticModels statistic) =>
                 new UserInfos
                 {
                     ProUser = statistic.ClientInformation.UserInformation?.IsProUser ?? false,
