@@ -149,7 +149,7 @@ namespace DeepL.Rpc.Statistics
             }
 
 
-            private static ResolutionInfos MapSizeInformation(Models.Statistics.ResolutionInformation resolutionInformation) => new ResolutionInfos
+            private static ResolutionInfos MapResolutionInformation(Models.Statistics.ResolutionInformation resolutionInformation) => new ResolutionInfos
             {
                 ScreenSize = MapSize(resolutionInformation.ScreenInfo),
                 WindowSize = MapSize(resolutionInformation.WindowInfo)
@@ -232,7 +232,7 @@ namespace DeepL.Rpc.Statistics
 
                 if (info.ResolutionInformation is { } resolutionInformation)
                 {
-                    infos.ResolutionInfos = MapSizeInformation(resolutionInformation);
+                    infos.ResolutionInfos = MapResolutionInformation(resolutionInformation);
                 }
 
                 if (info.SettingsInformation is { } settingsInformation)
